@@ -1,0 +1,9 @@
+using RetailHero.POS.Core.Shared.BaseClasses;
+
+namespace ValleRio.ViewModels
+{
+    public interface IElriRiaRMHControl : IRHControl
+    {
+        void InitForm();
+    }
+}
