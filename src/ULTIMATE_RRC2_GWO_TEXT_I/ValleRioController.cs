@@ -7,7 +7,6 @@ using System.Windows.Data;
 using Telerik.Windows;
 using Telerik.Windows.Controls;
 using System.Net.Mail;
-using Telerik.Windows.Controls.GridView;
 using System.Data.SqlClient;
 
 // POS core

@@ -29,6 +29,7 @@ namespace ValleRio
         WorkOrder = 2,
         Quote = 3,
         BackOrder = 4,
+        Refund = 5,
     }
     [Flags]
     internal enum ConfiguredItems { 

@@ -1,4 +1,3 @@
-using RetailHero.POS.Core.Shared.Enums;
 using System.Windows;
 
 using RetailHero.POS.Core.Shared.Commands;
@@ -8,7 +7,6 @@ using RetailHero.POS.Core.Shared.Helpers;
 using Telerik.Windows.Controls;
 using System.Windows.Controls;
 
-using RetailHero.POS.Core.Shared.Components;
 using ValleRio.Views;
 
 namespace ValleRio.ViewModels

@@ -1,4 +1,3 @@
-using RetailHero.POS.Core.Shared.Enums;
 using System.Windows;
 
 using RetailHero.POS.Core.Shared.Commands;
@@ -10,11 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 
 using RetailHero.POS.Core.Shared.BaseClasses;
-using RetailHero.POS.Core.DataAccess;
-using RetailHero.POS.Core.Shared.Plugins.ViewModels.Payment;
-using RetailHero.POS.Core.Shared.Services.PrintService;
 
-using RetailHero.POS.Core.Shared.Components;
 using ValleRio.Views;
 
 namespace ValleRio.ViewModels

@@ -1,4 +1,3 @@
-using RetailHero.POS.Core.Shared.Enums;
 using System.Windows;
 
 using RetailHero.POS.Core.Shared.Commands;
@@ -9,9 +8,7 @@ using Telerik.Windows.Controls;
 using System.Windows.Controls;
 
 using RetailHero.POS.Core.Shared.BaseClasses;
-using RetailHero.POS.Core.Shared.DataAccess;
 
-using RetailHero.POS.Core.Shared.Components;
 using ValleRio.Views;
 
 

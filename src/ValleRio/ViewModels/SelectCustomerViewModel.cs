@@ -1,4 +1,3 @@
-using RetailHero.POS.Core.Shared.Enums;
 using System.Linq;
 using System.Windows;
 
@@ -10,7 +9,6 @@ using Telerik.Windows.Controls;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using RetailHero.POS.Core.Shared.Components;
 using ValleRio.Views;
 
 using System.Collections.ObjectModel;

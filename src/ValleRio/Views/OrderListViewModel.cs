@@ -13,7 +13,7 @@ using static ValleRio.GWOGlobal;
 
 namespace ValleRio.ViewModels
 {
-    public class OrderListViewModel : GWOViewModel
+    public partial class OrderListViewModel : GWOViewModel
     {
         #region Properties
 

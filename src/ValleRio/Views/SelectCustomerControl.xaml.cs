@@ -5,15 +5,11 @@ using RetailHero.POS.Core.Shared.BaseClasses;
 using RetailHero.POS.Core.Shared.Commands;
 using RetailHero.POS.Core.Shared.Services;
 using RetailHero.POS.Core.Shared.Helpers;
-using RetailHero.POS.Core.Shared.Plugins;
 
-using RetailHero.POS.Core.Shared.Enums;
 
-using RetailHero.POS.Core.Shared.PluginComponents;
 
 using ValleRio.ViewModels;
 
-using ValleRio.Utility;
 
 using Telerik.Windows.Controls;
 

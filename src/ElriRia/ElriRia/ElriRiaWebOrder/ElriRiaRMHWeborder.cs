@@ -5,12 +5,11 @@ using System.Linq;
 using System.Xml;
 using RetailHero.POS.Core.Shared.Contracts.Models;
 using RetailHero.POS.Core.Shared.Enumerations;
-using RetailHero.POS.Core.Shared.Extensions;
 using System.Data.SqlClient;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
 using System.Windows;
-using CustomerSummary = ValleRio.ElriRiaWebOrder.CustomerSummary;
+using CustomerSummary = ValleRio.CustomerSummary;
 using System.Windows.Threading;
 
 
@@ -499,7 +498,7 @@ namespace ValleRio
                 && !(GWOtransaction.Transaction_TransactionType == (TransactionType)TXNType.Refund)
                 )
             {
-                GWOtransaction.Transaction_TransactionType = _txnType;
+                GWOtransaction.Transaction_TransactionType = (TransactionType)_txnType;
             }
         }
         

@@ -167,11 +167,11 @@ namespace ValleRio
 
         protected void debug(string message)
         {
-            GWOBase.debug(message);
+            GWOGlobal.debug(message);
         }
         protected void debug(string s, params object[] args)
         {
-            GWOBase.debug(s, args);
+            GWOGlobal.debug(s, args);
         }
 
 
