@@ -110,6 +110,7 @@ namespace ValleRio
             Transaction.TransactionEvent_PostCompleted += new RetailHero.POS.Contracts.TransactionEventPostingCompleted(TransactionEvent_TransactionEvent_PostCompleted);
             Transaction.TransactionEvent_InvokeFinishedDialog += new RetailHero.POS.Contracts.TransactionEventInvokeFinishedDialogHandler(TransactionEvent_TransactionEvent_InvokeFinishedDialog);
             Transaction.TransactionEvent_Completed += new RetailHero.POS.Contracts.TransactionEventCompletedHandler(TransactionEvent_TransactionEvent_Completed);
+            Transaction.ItemEvent_QuantityChanged += new RetailHero.POS.Contracts.ItemEventQuantityChangedHandler(Transaction_ItemEvent_QuantityChanged);
             debug("Bound events -> OK");
         }
 

@@ -262,7 +262,7 @@ namespace ValleRio
                     else s = s + sFirstname + GWOBase.CRLF;
                 }
 
-                s = s + GWOBase.CRLF + address["Email"] + GWOBase.CRLF;
+                s = s + GWOBase.CRLF + address["EmailAddress"] + GWOBase.CRLF;
 
             }
 
