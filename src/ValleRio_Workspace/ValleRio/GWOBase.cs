@@ -557,6 +557,7 @@ namespace ValleRio
             {
                 Tender ccn = new Tender();
                 ccn.element = node;
+                ccn.loadAttributesFromXML(this);
                 this.Tenders.Add(ccn);
                 debug("Got standard Tender without TransactionData: " + ccn);
 

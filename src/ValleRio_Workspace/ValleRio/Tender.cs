@@ -52,7 +52,7 @@ namespace ValleRio
             this.ItemFilterField = XMLUtils.XMLAttribAsStringLiteral(element, "itemfilterfield", "?");
             this.ItemFilterValue = XMLUtils.XMLAttribAsStringLiteral(element, "itemfiltervalue", "?");
             this.CardNumber = order.decryptString(XMLUtils.XMLAttribAsStringLiteral(element, "cardnumber"));
-            this.CardExpiry = order.decryptString(XMLUtils.XMLAttribAsString(element, "expiration"));
+            this.CardExpiry = order.decryptString(XMLUtils.XMLAttribAsStringLiteral(element, "expiration"));
             this.Last4Digits = XMLUtils.XMLAttribAsStringLiteral(element, "cclastdigits");
             this.CardType = XMLUtils.XMLAttribAsString(element, "cctype");
 
