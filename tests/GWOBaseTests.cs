@@ -120,6 +120,16 @@ namespace ValleRio.Tests
         }
 
         [Fact]
+        public void AddressFieldsMissingFromTheXml_ReadAsEmpty()
+        {
+            GWOBase order = Assigned(OrderXml.Order().Replace("<Company>Doe Ltd</Company>", "").Replace("<Address2>Flat 2</Address2>", "").Replace("<Phone>555-0100</Phone>", ""));
+
+            Assert.Equal("Jane Doe\r\n1 High St\r\nSpringfield\r\nCA 90210\r\nUS\r\n\r\njane@example.com\r\n", order.formatAddressAsText(order.BillingAddress));
+            Assert.Equal("", order.CompanyName);
+            Assert.Equal("", order.PhoneNumber);
+        }
+
+        [Fact]
         public void PhoneNumberToFuzzyLikeMatch_KeepsTheLastNineDigitsAndRefusesShortNumbers()
         {
             GWOBase order = new GWOBase();

@@ -129,11 +129,11 @@ namespace ValleRio
         }
 
         public string LastName { get { return this.BillingAddress["LastName"].ToString(); } }
-        public string CompanyName { get { return BillingAddress["Company"].ToString(); } }
+        public string CompanyName { get { return BillingAddress["Company"] ?? ""; } }
         public string FullName { get { return this.BillingAddress["Name"].ToString(); } }
-        public string EmailAddress { get { return this.BillingAddress["EmailAddress"].ToString(); } }
-        public string Zip { get { return this.BillingAddress["Zip"].ToString(); } }
-        public string PhoneNumber { get { return this.BillingAddress["PhoneNumber"].ToString(); } }
+        public string EmailAddress { get { return this.BillingAddress["EmailAddress"] ?? ""; } }
+        public string Zip { get { return this.BillingAddress["Zip"] ?? ""; } }
+        public string PhoneNumber { get { return this.BillingAddress["PhoneNumber"] ?? ""; } }
 
         bool IsBase64String(string base64String)
         {
@@ -256,7 +256,7 @@ namespace ValleRio
 
                 foreach (String c in addressComponents)
                 {
-                    sFirstname = address.ContainsKey(c) ? address[c] : "";
+                    sFirstname = address.ContainsKey(c) ? address[c] ?? "" : "";
                     if (sFirstname.Length < 1) continue;
                     if (c == "State") s = s + sFirstname + " " + address["Zip"] + GWOBase.CRLF;
                     else s = s + sFirstname + GWOBase.CRLF;
