@@ -46,7 +46,7 @@ namespace ValleRio
             if (GWOGlobal.settings != null)
                 return;
 
-            GWOGlobal.settings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            Dictionary<string, string> loaded = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
             this.debugGroup = "options";
             SqlCommand cmd = null;
@@ -58,7 +58,8 @@ namespace ValleRio
                 reader = cmd.ExecuteReader();
 
                 while (reader.Read())
-                    GWOGlobal.settings.Add(reader["Key"].ToString().ToLower(), reader["Value"].ToString());
+                    loaded.Add(reader["Key"].ToString().ToLower(), reader["Value"].ToString());
+                GWOGlobal.settings = loaded;
             }
             finally
             {

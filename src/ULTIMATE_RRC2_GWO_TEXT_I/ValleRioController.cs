@@ -323,7 +323,8 @@ namespace ValleRio
             foreach (ITenderEntry o in GWO.Transaction.TenderEntryCollection)
             {
                 debug("Adding tender with ID: {0} and amount {1}", o.TenderID, o.Amount);
-                tenders.Add(o.TenderID.ToString(), o.Amount);
+                tenders.TryGetValue(o.TenderID.ToString(), out decimal amount);
+                tenders[o.TenderID.ToString()] = amount + o.Amount;
             }
 
             // create the plugin representing this payment
