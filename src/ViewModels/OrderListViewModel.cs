@@ -5,6 +5,8 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml;
 using RetailHero.POS.Core.Shared.BaseClasses;
