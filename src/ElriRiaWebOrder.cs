@@ -445,7 +445,7 @@ namespace ValleRio
         // Given an Order ID => output a WebOrder instance (for GWO)
         public static bool getOrderById(int nOrderId, string orderReferenceNumber = "")
         {
-            ElriRiaWebOrder Xtable = null;
+            ElriRiaWebOrder order = null;
 
             Debug("getOrderById(" + nOrderId.ToString() + ", " + orderReferenceNumber + ") is beginning...");
 
@@ -475,11 +475,11 @@ namespace ValleRio
                     if (reader.Read())
                     {
                         Debug("Reading row " + reader["ID"]);
-                        Xtable = new ElriRiaWebOrder();
-                        Xtable.ID = (int)reader["ID"];
-                        Xtable.Date = Convert.ToDateTime(reader["DateCreated"]);
-                        Xtable.xml = Convert.ToString(reader["Data"]);
-                        Xtable.Comment = Convert.ToString(reader["Comment"]);
+                        order = new ElriRiaWebOrder();
+                        order.ID = (int)reader["ID"];
+                        order.Date = Convert.ToDateTime(reader["DateCreated"]);
+                        order.xml = Convert.ToString(reader["Data"]);
+                        order.Comment = Convert.ToString(reader["Comment"]);
                     }
                     reader.Close();
                     reader = null;
@@ -487,7 +487,7 @@ namespace ValleRio
                 catch (Exception e)
                 {
                     GWOGlobal.error("Error Parsing WebOrder: " + e.Message, "GWO Error");
-                    Xtable = null;
+                    order = null;
                 }
             }
             finally
@@ -498,11 +498,11 @@ namespace ValleRio
                 }
             }
 
-            if (Xtable != null)
+            if (order != null)
             {
-                if (GWOGlobal.CurrentWebOrder.ID != Xtable.ID)
+                if (GWOGlobal.CurrentWebOrder.ID != order.ID)
                 {
-                    return GWOGlobal.CurrentWebOrder.Assign(Xtable);
+                    return GWOGlobal.CurrentWebOrder.Assign(order);
                 }
                 else
                     return true;

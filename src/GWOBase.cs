@@ -244,7 +244,7 @@ namespace ValleRio
         {
             debug("formatAddressAsText begins");
 
-            string sFirstname = string.Empty;
+            string sValue = string.Empty;
             string s = "";
             string[] addressComponents = { "Name", "Company", "Address", "Address2", "City", "State", "Country" };
 
@@ -256,10 +256,10 @@ namespace ValleRio
 
                 foreach (String c in addressComponents)
                 {
-                    sFirstname = address.ContainsKey(c) ? address[c] ?? "" : "";
-                    if (sFirstname.Length < 1) continue;
-                    if (c == "State") s = s + sFirstname + " " + address["Zip"] + GWOBase.CRLF;
-                    else s = s + sFirstname + GWOBase.CRLF;
+                    sValue = address.ContainsKey(c) ? address[c] ?? "" : "";
+                    if (sValue.Length < 1) continue;
+                    if (c == "State") s = s + sValue + " " + address["Zip"] + GWOBase.CRLF;
+                    else s = s + sValue + GWOBase.CRLF;
                 }
 
                 s = s + GWOBase.CRLF + address["EmailAddress"] + GWOBase.CRLF;

@@ -79,15 +79,15 @@ namespace ValleRio
             if (this.TransactionDataNode != null)
             {
                 this.TransactionData.Clear();
-                string base64Code = order.decryptString(XMLUtils.getElementContent(this.TransactionDataNode));
-                if (base64Code.IndexOf('<') > -1)        
+                string sTransactionData = order.decryptString(XMLUtils.getElementContent(this.TransactionDataNode));
+                if (sTransactionData.IndexOf('<') > -1)        
                 {
                     System.Xml.XmlDocument xDoc = new System.Xml.XmlDocument();
                     System.Xml.XmlNode node = null;
 
                     try
                     {
-                        xDoc.LoadXml(base64Code);
+                        xDoc.LoadXml(sTransactionData);
                        
                         node = xDoc.DocumentElement.FirstChild; // skip the <root> tag in the XML
                         PluginID = XMLUtils.XMLAttribAsInt(TransactionDataNode, "pluginid", 0);	// This is the ID of the payment Gateway Plugin relating to this <TransactionData> block

@@ -436,17 +436,17 @@ namespace ValleRio
             /// 
             GWOPaymentBase paymentPlugin = preparePaymentPlugin(GWOGlobal.CurrentWebOrder, Transaction.Transaction_Total);
             debug("Performing tax lookup using payment plugin");
-            decimal lolTaxAmount = paymentPlugin.TaxLookup();
-            debug("Tax Lookup returned: {0} getLastError was: {1}", lolTaxAmount, paymentPlugin.LastErrorMessage);
-            if (lolTaxAmount == -1)
+            decimal taxAmount = paymentPlugin.TaxLookup();
+            debug("Tax Lookup returned: {0} getLastError was: {1}", taxAmount, paymentPlugin.LastErrorMessage);
+            if (taxAmount == -1)
             {
                 GWOGlobal.error("Error during TaxLookup: " + paymentPlugin.LastErrorMessage, "GWO Error");
                 setTaxCharge(0);
             }
-            else if (lolTaxAmount != -2)
+            else if (taxAmount != -2)
             {
                 // -2 means we're using local tax rules
-                setTaxCharge(Convert.ToDecimal(lolTaxAmount));
+                setTaxCharge(Convert.ToDecimal(taxAmount));
             }
         }
 
@@ -485,9 +485,9 @@ namespace ValleRio
                     CurrentWebOrder.populateTenders();
                 }
             }
-            catch (Exception eGunt)
+            catch (Exception ex)
             {
-                GWOGlobal.error("Error during tender invoke routine: " + eGunt.Message, "GWO Error");
+                GWOGlobal.error("Error during tender invoke routine: " + ex.Message, "GWO Error");
             }
             /// end of catch block
             popDebugGroup();

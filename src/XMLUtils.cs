@@ -19,9 +19,9 @@ namespace ValleRio
         }
 
 
-        public static Int32 XMLAttribAsInt(XmlNode xNode, String sAttributeName, int sDefaultValue)
+        public static Int32 XMLAttribAsInt(XmlNode xNode, String sAttributeName, int nDefaultValue)
         {
-            String s = XMLAttribAsStringLiteral(xNode, sAttributeName, sDefaultValue.ToString());
+            String s = XMLAttribAsStringLiteral(xNode, sAttributeName, nDefaultValue.ToString());
             return Convert.ToInt32(s);
         }
 
