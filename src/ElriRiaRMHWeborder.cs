@@ -9,7 +9,6 @@ using System.Data.SqlClient;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
 using System.Windows;
-using CustomerSummary = ValleRio.CustomerSummary;
 using System.Windows.Threading;
 
 
@@ -114,8 +113,7 @@ namespace ValleRio
                 try
                 {
                     try {
-                        var s = string.Format(
-                                        "SELECT (CASE WHEN COL_LENGTH('Customer', 'EncryptedPassword') IS NOT NULL THEN 1 ELSE 0 END)");
+                        var s = "SELECT (CASE WHEN COL_LENGTH('Customer', 'EncryptedPassword') IS NOT NULL THEN 1 ELSE 0 END)";
                         var icmd = new SqlCommand(s, GWO.connection);
                         dr = icmd.ExecuteReader();
                         if (dr.Read())
@@ -176,8 +174,8 @@ namespace ValleRio
                 debug("Building FieldName Length cache...");
                 try
                 {
-                    var sSQL = string.Format("select syscolumns.name, syscolumns.length/2 as length FROM " 
-                    + "syscolumns INNER JOIN sysobjects ON sysobjects.id = syscolumns.id WHERE sysobjects.name IN('Customer') AND syscolumns.xtype IN (231,167,175,239)");
+                    var sSQL = "select syscolumns.name, syscolumns.length/2 as length FROM " 
+                    + "syscolumns INNER JOIN sysobjects ON sysobjects.id = syscolumns.id WHERE sysobjects.name IN('Customer') AND syscolumns.xtype IN (231,167,175,239)";
                     var icmd = new SqlCommand(sSQL, GWO.connection);
                     dr = icmd.ExecuteReader();
                     while (dr.Read())
@@ -227,7 +225,7 @@ namespace ValleRio
 
             Debug("Checking to see if we have an account number yet...");
 
-            if (sAccountNumber.ToString().Length == 0)
+            if (sAccountNumber.Length == 0)
             {
                 sAccountNumber = GWOtransaction.Customer_CreateNewCustomerWithAccountNumber().AccountNumber;
                 AccountNumber = sAccountNumber;
@@ -547,7 +545,7 @@ namespace ValleRio
                             debug("NON REFUND! Setting voucher Amount to {0}", nAmount);
                         }
 
-                        nBal = nBal - Convert.ToDecimal(nAmount);
+                        nBal = nBal - nAmount;
                         var sVoucherCode = XMLUtils.XMLAttribAsStringLiteral(TenderNode, "cardnumber", string.Empty);
                         if (sVoucherCode.Length > 0)
                         {
@@ -573,9 +571,8 @@ namespace ValleRio
             te = getTenderByTenderID(tid);
 
             if (te != null) {                
-                decimal cc_amount = nBal;
-                debug("Setting TenderID {0} for CreditCard node to {1}", te.TenderID, cc_amount);
-                te.Amount = cc_amount;
+                debug("Setting TenderID {0} for CreditCard node to {1}", te.TenderID, nBal);
+                te.Amount = nBal;
             }
             popDebugGroup();
         }
@@ -646,7 +643,7 @@ namespace ValleRio
                     else 
                         nAvailableAmount = ptItemCore.Quantity;                    
                     if (ItemQuantityHashTable.ContainsKey(ptItemCore.ID.ToString()))
-                        nAvailableAmount = nAvailableAmount - Convert.ToDouble(ItemQuantityHashTable[ptItemCore.ID.ToString()]);
+                        nAvailableAmount = nAvailableAmount - ItemQuantityHashTable[ptItemCore.ID.ToString()];
                     if (nAvailableAmount < 0)
                         nAvailableAmount = 0;
 
@@ -689,7 +686,7 @@ namespace ValleRio
 
                 if (!ItemQuantityHashTable.ContainsKey(ptItemCore.ID.ToString()))
                     ItemQuantityHashTable[ptItemCore.ID.ToString()] = 0.0;
-                ItemQuantityHashTable[ptItemCore.ID.ToString()] = Convert.ToDouble(ItemQuantityHashTable[ptItemCore.ID.ToString()]) + ptTransItem.Quantity + ptTransItem.QuantityOnOrder + ptTransItem.QuantityOnBackOrder;
+                ItemQuantityHashTable[ptItemCore.ID.ToString()] = ItemQuantityHashTable[ptItemCore.ID.ToString()] + ptTransItem.Quantity + ptTransItem.QuantityOnOrder + ptTransItem.QuantityOnBackOrder;
                 ptTransItem.Description = item.Description;
                 ptTransItem.ChangeItemEffectivePrice(item.Price);
                 ptTransItem.ItemLookupCode = ptItemCore.ItemLookupCode;

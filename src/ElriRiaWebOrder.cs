@@ -38,7 +38,7 @@ namespace ValleRio
             this.loadGWOSettings();
 
             this.BackOrdersEnabled = SettingEnabled("EnableBackOrdering", false);
-            this.WorkOnAvailableAmount = SettingEnabled("BackOrdersWorkWithAvailable", true); ;
+            this.WorkOnAvailableAmount = SettingEnabled("BackOrdersWorkWithAvailable", true);
         }
 
         public virtual void loadGWOSettings()

@@ -299,7 +299,7 @@ namespace ValleRio
             {
                 Debug("EXCEPTION/ERROR in showModalForm: " + ex.Message);
             }
-            POSDialog.ShowDialog((IRHControl)form);
+            POSDialog.ShowDialog(form);
             return POSDialog.DialogResult.ToString();
         }
     }

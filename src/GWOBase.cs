@@ -190,7 +190,7 @@ namespace ValleRio
                 }
                 else
                 {
-                    int padLength = (int)text[(text.Length - 1)];
+                    int padLength = text[(text.Length - 1)];
 
                     if (padLength <= iBlockSize)
                         delim[0] = text[(text.Length - 1)];     // return the character that was removed by the decryption process..this is the same character that was picked up by the encryption process 

@@ -185,16 +185,14 @@ namespace ValleRio
             }
 
             {
-                var withBlock = this;
-
-                withBlock.__SetConnectionString = (_SetConnectionString)Marshal.GetDelegateForFunctionPointer(withBlock.getProcAddress("SetConnectionString"), typeof(_SetConnectionString));
-                withBlock.__GetLastError = (_GetLastError)Marshal.GetDelegateForFunctionPointer(withBlock.getProcAddress("GetLastError"), typeof(_GetLastError));
-                withBlock.ConfigureTransaction = (_ConfigureTransaction)Marshal.GetDelegateForFunctionPointer(withBlock.getProcAddress("ConfigureTransaction"), typeof(_ConfigureTransaction));
-                withBlock.ConfigureTransactionExV1 = (_ConfigureTransactionExV1)Marshal.GetDelegateForFunctionPointer(withBlock.getProcAddress("ConfigureTransactionExV1"), typeof(_ConfigureTransactionExV1));
-                withBlock.AddItem = (_AddItem)Marshal.GetDelegateForFunctionPointer(withBlock.getProcAddress("AddItem"), typeof(_AddItem));
-                withBlock.AddItemExV1 = (_AddItemExV1)Marshal.GetDelegateForFunctionPointer(withBlock.getProcAddress("AddItemExV1"), typeof(_AddItemExV1));
-                withBlock.Lookup = (_Lookup)Marshal.GetDelegateForFunctionPointer(withBlock.getProcAddress("Lookup"), typeof(_Lookup));
-                withBlock.__Settle = (_Settle)Marshal.GetDelegateForFunctionPointer(withBlock.getProcAddress("Settle"), typeof(_Settle));
+                __SetConnectionString = (_SetConnectionString)Marshal.GetDelegateForFunctionPointer(getProcAddress("SetConnectionString"), typeof(_SetConnectionString));
+                __GetLastError = (_GetLastError)Marshal.GetDelegateForFunctionPointer(getProcAddress("GetLastError"), typeof(_GetLastError));
+                ConfigureTransaction = (_ConfigureTransaction)Marshal.GetDelegateForFunctionPointer(getProcAddress("ConfigureTransaction"), typeof(_ConfigureTransaction));
+                ConfigureTransactionExV1 = (_ConfigureTransactionExV1)Marshal.GetDelegateForFunctionPointer(getProcAddress("ConfigureTransactionExV1"), typeof(_ConfigureTransactionExV1));
+                AddItem = (_AddItem)Marshal.GetDelegateForFunctionPointer(getProcAddress("AddItem"), typeof(_AddItem));
+                AddItemExV1 = (_AddItemExV1)Marshal.GetDelegateForFunctionPointer(getProcAddress("AddItemExV1"), typeof(_AddItemExV1));
+                Lookup = (_Lookup)Marshal.GetDelegateForFunctionPointer(getProcAddress("Lookup"), typeof(_Lookup));
+                __Settle = (_Settle)Marshal.GetDelegateForFunctionPointer(getProcAddress("Settle"), typeof(_Settle));
             }
 
         }

@@ -47,7 +47,6 @@ namespace ValleRio
         public void loadAttributesFromXML(GWOBase order)
         {
             string sOrderXMLElementName = this.element.Name.ToUpper();
-            System.Xml.XmlNode element = this.element;
             this.Code = XMLUtils.XMLAttribAsString(element, "code");
             this.ItemFilterField = XMLUtils.XMLAttribAsStringLiteral(element, "itemfilterfield", "?");
             this.ItemFilterValue = XMLUtils.XMLAttribAsStringLiteral(element, "itemfiltervalue", "?");

@@ -446,7 +446,7 @@ namespace ValleRio
             else if (taxAmount != -2)
             {
                 // -2 means we're using local tax rules
-                setTaxCharge(Convert.ToDecimal(taxAmount));
+                setTaxCharge(taxAmount);
             }
         }
 

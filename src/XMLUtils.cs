@@ -11,9 +11,7 @@ namespace ValleRio
         }
 
 
-#pragma warning disable 114
         public static String XMLAttribAsString(XmlNode xNode, String sAttributeName, String sDefaultValue)
-#pragma warning restore 114
         {
             return XMLAttribAsStringLiteral(xNode, sAttributeName, sDefaultValue).ToUpper();
         }

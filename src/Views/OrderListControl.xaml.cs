@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Linq;
 using RetailHero.POS.Core.Shared.BaseClasses;
 using RetailHero.POS.Core.Shared.Commands;
 
@@ -167,8 +166,6 @@ namespace ValleRio.Views
 
         private void RadContextMenu_ItemClick(object sender, Telerik.Windows.RadRoutedEventArgs e)
         {
-            RadContextMenu ContextMenu = sender as RadContextMenu;
-
             RadMenuItem SelectedItem = e.OriginalSource as RadMenuItem;
 
             if (Model.SelectedItem == null) return;
