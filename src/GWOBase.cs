@@ -531,7 +531,7 @@ namespace ValleRio
                     {
                         debug("Found TransactionData node.. checking to see if it's the one I want");
 
-                        if (XMLUtils.XMLAttribAsStringLiteral(ccn.element, "itemfiltervalue", "?") == XMLUtils.XMLAttribAsStringLiteral(tenderTxNode, "itemfiltervalue", "?")) // This is the related NODE!
+                        if (XMLUtils.XMLAttribAsStringLiteral(ccn.element, Consts.XML_ATTRIB_FILTERVALUE, "?") == XMLUtils.XMLAttribAsStringLiteral(tenderTxNode, Consts.XML_ATTRIB_FILTERVALUE, "?")) // This is the related NODE!
                         {
                             debug("YES! SUCCESS! Found the related TransactionData node!");
                             ccn.TransactionDataNode = tenderTxNode;

@@ -48,8 +48,8 @@ namespace ValleRio
         {
             string sOrderXMLElementName = this.element.Name.ToUpper();
             this.Code = XMLUtils.XMLAttribAsString(element, "code");
-            this.ItemFilterField = XMLUtils.XMLAttribAsStringLiteral(element, "itemfilterfield", "?");
-            this.ItemFilterValue = XMLUtils.XMLAttribAsStringLiteral(element, "itemfiltervalue", "?");
+            this.ItemFilterField = XMLUtils.XMLAttribAsStringLiteral(element, Consts.XML_ATTRIB_FILTERFIELD, "?");
+            this.ItemFilterValue = XMLUtils.XMLAttribAsStringLiteral(element, Consts.XML_ATTRIB_FILTERVALUE, "?");
             this.CardNumber = order.decryptString(XMLUtils.XMLAttribAsStringLiteral(element, "cardnumber"));
             this.CardExpiry = order.decryptString(XMLUtils.XMLAttribAsStringLiteral(element, "expiration"));
             this.Last4Digits = XMLUtils.XMLAttribAsStringLiteral(element, "cclastdigits");
