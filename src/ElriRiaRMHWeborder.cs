@@ -91,7 +91,7 @@ namespace ValleRio
                 }
                 finally
                 {
-                    reader.Close();
+                    if (reader != null) reader.Close();
                 }
             }
             else
@@ -154,7 +154,7 @@ namespace ValleRio
             }
             finally
             {
-                dr.Close();
+                if (dr != null) dr.Close();
             }
         }
 
@@ -186,7 +186,7 @@ namespace ValleRio
                 } finally
                 {
                     debug("DONE with building cache");
-                    dr.Close();                    
+                    if (dr != null) dr.Close();
                 }
                 return _fieldLengths;
             }

@@ -63,7 +63,7 @@ namespace ValleRio
             }
             finally
             {
-                reader.Close();
+                if (reader != null) reader.Close();
                 this.popDebugGroup();
             }
         }
@@ -231,7 +231,7 @@ namespace ValleRio
             }
             finally
             {
-                reader.Close();
+                if (reader != null) reader.Close();
             }
 
             return bRetval;
@@ -531,7 +531,7 @@ namespace ValleRio
             }
             finally
             {
-                reader.Close();
+                if (reader != null) reader.Close();
                 this.popDebugGroup();
             }
 
