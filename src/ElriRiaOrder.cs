@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 namespace ValleRio
@@ -83,8 +84,8 @@ namespace ValleRio
                 nodes["Id"] = this.ID;
                 nodes["Code"] = this.ItemLookupCode;
                 nodes["Description"] = this.Description;
-                nodes["Quantity"] = Convert.ToString(this.Quantity);
-                nodes["Unit-Price"] = Convert.ToString(this.Price);
+                nodes["Quantity"] = Convert.ToString(this.Quantity, CultureInfo.InvariantCulture);
+                nodes["Unit-Price"] = Convert.ToString(this.Price, CultureInfo.InvariantCulture);
                 nodes["Taxable"] = this.IsTaxable ? "YES" : "NO";
                 if (!string.IsNullOrWhiteSpace(this.RefundReasonCode))
                 {
@@ -120,10 +121,10 @@ namespace ValleRio
                 this.Description = XMLUtils.getElementContent(xNodeItem_Description);
 
                 XmlNode xNodeItem_Price = XMLUtils.getFirstChildByName(xNodeItem, "Unit-Price");
-                this.Price = Convert.ToDecimal(XMLUtils.getElementContent(xNodeItem_Price));
+                this.Price = Convert.ToDecimal(XMLUtils.getElementContent(xNodeItem_Price), CultureInfo.InvariantCulture);
 
                 XmlNode xNodeItem_UnitTax = XMLUtils.getFirstChildByName(xNodeItem, "Unit-Tax");
-                this.UnitTax = Convert.ToDecimal(XMLUtils.getElementContent(xNodeItem_UnitTax));
+                this.UnitTax = Convert.ToDecimal(XMLUtils.getElementContent(xNodeItem_UnitTax), CultureInfo.InvariantCulture);
 
                 XmlNode xNodeItem_Code = XMLUtils.getFirstChildByName(xNodeItem, "Code");
                 this.ItemLookupCode = XMLUtils.getElementContent(xNodeItem_Code);
@@ -132,7 +133,7 @@ namespace ValleRio
                 this.Comment = XMLUtils.getElementContent(xNodeItem_Comment);
 
                 XmlNode xNodeItem_Quantity = XMLUtils.getFirstChildByName(xNodeItem, "Quantity");
-                this.Quantity = Convert.ToDecimal(XMLUtils.getElementContent(xNodeItem_Quantity));
+                this.Quantity = Convert.ToDecimal(XMLUtils.getElementContent(xNodeItem_Quantity), CultureInfo.InvariantCulture);
 
                 XmlNode xNodeItem_DiscountCode = XMLUtils.getFirstChildByName(xNodeItem, "DiscountCode");
                 this.DiscountCode = XMLUtils.getElementContent(xNodeItem_DiscountCode);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Configuration;
 using System.Linq;
 using System.Xml;
@@ -534,7 +535,7 @@ namespace ValleRio
                     {
                         debug("Multiple tenders found .. looking for Tender ID: {0}",tid);
                         te = getTenderByTenderID(tid);
-                        decimal nAmount = Convert.ToDecimal(XMLUtils.getElementContent(TenderNode));
+                        decimal nAmount = Convert.ToDecimal(XMLUtils.getElementContent(TenderNode), CultureInfo.InvariantCulture);
                         if (nBal < 0)
                         {
                             te.Amount = nAmount;

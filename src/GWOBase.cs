@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -59,33 +60,33 @@ namespace ValleRio
         //Returns the order total in C# decimal format - use this for Table operations
         public decimal Total
         {
-            get { return Convert.ToDecimal(XMLUtils.getElementContent(this.TotalLine)); }
+            get { return Convert.ToDecimal(XMLUtils.getElementContent(this.TotalLine), CultureInfo.InvariantCulture); }
             set
             {
                 this.OrderTotals["total"] = value;
-                this.TotalLine.InnerText = value.ToString();
+                this.TotalLine.InnerText = value.ToString(CultureInfo.InvariantCulture);
             }
         }
 
         //Returns the total tax in C# decimal format - use this for Table operations
         public decimal TotalTax
         {
-            get { return Convert.ToDecimal(XMLUtils.getElementContent(this.TaxLine)); }
+            get { return Convert.ToDecimal(XMLUtils.getElementContent(this.TaxLine), CultureInfo.InvariantCulture); }
             set
             {
                 this.OrderTotals["tax"] = value;
-                this.TaxLine.InnerText = value.ToString();
+                this.TaxLine.InnerText = value.ToString(CultureInfo.InvariantCulture);
             }
         }
 
         //Returns the total shipping in C# decimal format - use this for Table operations
         public decimal TotalShipping
         {
-            get { return Convert.ToDecimal(XMLUtils.getElementContent(this.ShippingLine)); }
+            get { return Convert.ToDecimal(XMLUtils.getElementContent(this.ShippingLine), CultureInfo.InvariantCulture); }
             set
             {
                 this.OrderTotals["shipping"] = value;
-                this.ShippingLine.InnerText = value.ToString();
+                this.ShippingLine.InnerText = value.ToString(CultureInfo.InvariantCulture);
             }
         }
 
@@ -492,7 +493,7 @@ namespace ValleRio
 
             for (; totalLine != null && totalLine.Name == "Line"; totalLine = totalLine.NextSibling)
             {
-                this.OrderTotals[XMLUtils.XMLAttribAsString(totalLine, "type")] = Convert.ToDecimal(XMLUtils.getElementContent(totalLine));
+                this.OrderTotals[XMLUtils.XMLAttribAsString(totalLine, "type")] = Convert.ToDecimal(XMLUtils.getElementContent(totalLine), CultureInfo.InvariantCulture);
 
                 String s = XMLUtils.XMLAttribAsString(totalLine, "type");
                 if (s == "SHIPPING")

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 
 namespace ValleRio
@@ -61,7 +62,7 @@ namespace ValleRio
                 case "TENDER":
                 {
                     this.ID = XMLUtils.XMLAttribAsString(element, "id");
-                    this.AmountTendered = Convert.ToDecimal(XMLUtils.getElementContent(element));
+                    this.AmountTendered = Convert.ToDecimal(XMLUtils.getElementContent(element), CultureInfo.InvariantCulture);
                     this.CardType = "GIFTCARD"; // Hard code to GIFTCARD for POS transactions.
                     break;
                 }
@@ -69,7 +70,7 @@ namespace ValleRio
                 default:
                 {
                     this.ID = XMLUtils.XMLAttribAsString(element, "tenderid");
-                    this.AmountTendered = Convert.ToDecimal(XMLUtils.XMLAttribAsString(element, "amount"));
+                    this.AmountTendered = Convert.ToDecimal(XMLUtils.XMLAttribAsString(element, "amount"), CultureInfo.InvariantCulture);
                     this.CardNumber = "N/A";
                     break;
                 }

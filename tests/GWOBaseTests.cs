@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Xunit;
 
@@ -55,6 +56,27 @@ namespace ValleRio.Tests
 
             Assert.True(order.isHQEdition);
             Assert.True(order.usingTaxCalculationService);
+        }
+
+        [Fact]
+        public void Assign_ReadsTheXmlAmountsWithADecimalPointInAnyCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                GWOBase order = Assigned(OrderXml.Order());
+
+                Assert.Equal(35.00M, order.Total);
+                Assert.Equal(4.95M, order.OrderTotals["shipping"]);
+                Assert.Equal(12.50M, order.Items[0].Price);
+                Assert.Equal(new[] { 30.00M, 5.00M }, order.Tenders.Select(t => t.AmountTendered));
+                Assert.Equal("12.50", order.Items[0].asXMlNodeDict()["Unit-Price"]);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
