@@ -11,7 +11,7 @@ namespace ValleRio
     {
         public void popDebugGroup()
         {
-            if (debugGroupStack.Count() > 1)
+            if (debugGroupStack.Count() > 0)
             {
                 debug("</{0}>", debugGroupStack.Peek());
                 debugGroupStack.Pop();

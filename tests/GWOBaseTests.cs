@@ -56,6 +56,7 @@ namespace ValleRio.Tests
 
             Assert.True(order.isHQEdition);
             Assert.True(order.usingTaxCalculationService);
+            Assert.Empty(order.debugGroupStack);
         }
 
         [Fact]
