@@ -368,6 +368,8 @@ namespace ValleRio
             this.ItemQuantityHashTable.Clear();
             this.OrderTotals.Clear();
             this.taxModule = null;
+            this.BillingAddressNode = null;
+            this.ShippingAddressNode = null;
 
             // try and clean up the basic required fields
             this.orderNumber = 0;

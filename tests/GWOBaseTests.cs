@@ -81,6 +81,15 @@ namespace ValleRio.Tests
         }
 
         [Fact]
+        public void Assign_OfAnOrderWithoutShippingAddress_KeepsNoneFromTheOrderBefore()
+        {
+            GWOBase order = Assigned(OrderXml.Order());
+
+            Assert.True(order.Assign(OrderXml.Order(shipping: "")));
+            Assert.Null(order.ShippingAddress["City"]);
+        }
+
+        [Fact]
         public void Assign_WithoutTaxModuleOption_TaxesByItem()
         {
             GWOBase order = Assigned(OrderXml.Order(options: ""));
