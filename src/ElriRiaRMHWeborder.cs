@@ -226,7 +226,7 @@ namespace ValleRio
 
             Debug("Checking to see if we have an account number yet...");
 
-            if (sAccountNumber.Length == 0)
+            if (string.IsNullOrEmpty(sAccountNumber))
             {
                 sAccountNumber = GWOtransaction.Customer_CreateNewCustomerWithAccountNumber().AccountNumber;
                 AccountNumber = sAccountNumber;
@@ -791,7 +791,7 @@ namespace ValleRio
                                 taxid = 0;
                                 shippingTax = null;
                             }
-                            debug("Applying Shipping Tax to charge item {0}: {1}", taxid, shippingTax.Description);
+                            debug("Applying Shipping Tax to charge item {0}: {1}", taxid, shippingTax?.Description);
                             applyItemTax(shippingTax, si);
                         }
                     }
