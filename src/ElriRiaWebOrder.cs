@@ -84,7 +84,7 @@ namespace ValleRio
         }
         public int SettingInt(string keyName, int defaultValue = 0)
         {
-            return Convert.ToInt16(this.SettingVal(keyName, defaultValue.ToString()));
+            return Convert.ToInt32(this.SettingVal(keyName, defaultValue.ToString()));
         }
         public bool SettingEnabled(string keyName, bool defaultValue = false)
         {
@@ -356,7 +356,7 @@ namespace ValleRio
             {
                 foreach (XmlNode node in properties.ChildNodes)
                 {
-                    string propertyName = node.Attributes.GetNamedItem("NAME").Value;
+                    string propertyName = node.Attributes?.GetNamedItem("NAME")?.Value;
                     string propertyVal = string.Empty;
                     if (node.Name == "PROPERTY")
                     {
