@@ -259,6 +259,8 @@ namespace ValleRio
                 catch
                 {
                     GWOGlobal.error("ERROR ESTABLISHING DB CONNECTION!", "GWO Error");
+                    if (connection.State != System.Data.ConnectionState.Open)
+                        connection = null;
                 }
                 GWOGlobal.debug("Esablished DB connection OK! Woohooo!");
             }
